@@ -1,0 +1,10 @@
+namespace ShrinkIt.Services;
+
+public enum JobState
+{
+    Pending,
+    Running,
+    Completed,
+    Failed,
+    Cancelled,
+}
