@@ -38,6 +38,8 @@ public partial class App : Application
 
         var window = new MainWindow(licensing);
         MainWindow = window;
+        // OnExplicitShutdown in App.xaml keeps the app alive while the EULA dialog closes.
+        ShutdownMode = ShutdownMode.OnMainWindowClose;
         window.Show();
     }
 }

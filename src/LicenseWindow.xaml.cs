@@ -52,7 +52,7 @@ public partial class LicenseWindow : Window
             KeyBox.IsEnabled = true;
             // Reads State, set by ApplyState, so the buttons match the new state, or the old one
             // if the action threw.
-            var active = State.Kind is LicenseKind.Licensed or LicenseKind.Trial;
+            var active = State.Kind == LicenseKind.Licensed;
             ActivateButton.IsEnabled = !active;
             DeactivateButton.IsEnabled = active;
         }
@@ -61,15 +61,15 @@ public partial class LicenseWindow : Window
     private void ApplyState(LicenseState state, string? detail = null)
     {
         State = state;
-        // Expired gets a fixed prompt instead of the state's own status text.
+        // An ended trial gets a fixed prompt instead of the state's own status text.
         StatusText.Text = detail
-            ?? (state.Kind == LicenseKind.Expired
+            ?? (state.Kind == LicenseKind.TrialExpired
                 ? "Trial ended. Enter a license key to compress."
                 : state.StatusText);
 
-        // Only Licensed and Trial count as active; any other kind offers activation and hides
+        // Only Licensed counts as active; any other kind offers activation and hides
         // deactivation.
-        var active = state.Kind is LicenseKind.Licensed or LicenseKind.Trial;
+        var active = state.Kind == LicenseKind.Licensed;
         ActivateButton.IsEnabled = !active;
         DeactivateButton.IsEnabled = active;
     }

@@ -45,7 +45,7 @@ public partial class MainWindow : Wpf.Ui.Controls.FluentWindow
             // trial would not open the dialog.
             await vm.InitializeAsync();
             // Trial ended: open the license dialog.
-            if (vm.LicenseKind == LicenseKind.Expired)
+            if (vm.LicenseKind == LicenseKind.TrialExpired)
             {
                 ShowLicenseDialog();
             }

@@ -1,3 +1,5 @@
+using System.IO;
+
 namespace ShrinkIt.Models;
 
 public sealed class FileItem

@@ -1,3 +1,4 @@
+using System.IO;
 using ShrinkIt.Models;
 
 namespace ShrinkIt.Services;
