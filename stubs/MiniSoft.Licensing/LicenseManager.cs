@@ -82,7 +82,7 @@ public sealed class LicenseManager
             File.ReadAllText(TrialFile), CultureInfo.InvariantCulture, DateTimeStyles.None, out var parsed)
             ? parsed
             : DateTimeOffset.MinValue;
-        var expiresAt = start == DateTimeOffset.MinValue ? start : start + TrialLength;
+        var expiresAt = start + TrialLength;
 
         if (now >= expiresAt)
             return new LicenseState(LicenseKind.TrialExpired, expiresAt, "Trial ended. Enter a license key to compress.");
