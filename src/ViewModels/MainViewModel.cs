@@ -154,7 +154,7 @@ public partial class MainViewModel : ObservableObject
             AddPaths(dlg.FileNames);
     }
 
-    [RelayCommand(CanExecute = nameof(HasFiles))]
+    [RelayCommand(CanExecute = nameof(CanClear))]
     private void Clear()
     {
         Files.Clear();
@@ -410,6 +410,8 @@ public partial class MainViewModel : ObservableObject
     }
 
     private bool CanModifyQueue() => !IsBusy;
+    // Clearing mid-run would drop the running files' updates and leave an empty summary.
+    private bool CanClear() => !IsBusy && HasFiles;
     /// <summary>
     /// Compression needs files, no run in progress, and any licence kind other than TrialExpired.
     /// </summary>
