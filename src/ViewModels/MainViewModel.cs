@@ -411,7 +411,7 @@ public partial class MainViewModel : ObservableObject
 
     private bool CanModifyQueue() => !IsBusy;
     // Clearing mid-run would drop the running files' updates and leave an empty summary.
-    private bool CanClear() => !IsBusy && HasFiles;
+    private bool CanClear() => CanModifyQueue() && HasFiles;
     /// <summary>
     /// Compression needs files, no run in progress, and any licence kind other than TrialExpired.
     /// </summary>
