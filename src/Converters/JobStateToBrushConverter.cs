@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using System.Windows;
 using System.Windows.Data;
 using System.Windows.Media;
 using ShrinkIt.Services;
@@ -25,11 +24,11 @@ public sealed class JobStateToBrushConverter : IValueConverter
     /// </summary>
     static JobStateToBrushConverter()
     {
-        (PendingBrush  as Freezable)?.Freeze();
-        (RunningBrush  as Freezable)?.Freeze();
-        (CompletedBrush as Freezable)?.Freeze();
-        (FailedBrush   as Freezable)?.Freeze();
-        (CancelledBrush as Freezable)?.Freeze();
+        PendingBrush.Freeze();
+        RunningBrush.Freeze();
+        CompletedBrush.Freeze();
+        FailedBrush.Freeze();
+        CancelledBrush.Freeze();
     }
 
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
